@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace Update
+{
+    public partial class Form1 : Form
+    {
+        public static readonly string CME_Version = "1.0.1";
+        public Form1()
+        {
+            InitializeComponent();
+        }
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+
+            CheckUpdates();
+        }
+        private async void CheckUpdates()
+        {
+
+            var isConnectedToInternet = IsInternetConnected();
+
+            if (await isConnectedToInternet == false)
+            {
+                MessageBox.Show("Нет подключения к интернету.", "Context Menu Editor",
+                    MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
+            }
+
+            WebClient updater = new WebClient();
+            updater.DownloadStringAsync(new Uri($"https://raw.githubusercontent.com/sampledev/Update/main/Version"));
+            updater.DownloadStringCompleted += ((s, a) =>
+            {
+                if(CME_Version != a.Result.Remove(a.Result.Length - 1))
+                {
+                    var spliter = a.Result.Split('.');
+                    string version = spliter[0] + "." + spliter[1];
+                    string build = spliter[2].Remove(spliter[2].Length - 1) ?? "";
+
+                    if (MessageBox.Show($"Доступно обновление {version} (build {build}). {Environment.NewLine}Обновляемся?", "Context Menu Editor",
+                        MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+                    {
+                        UpdateProgram();
+                    }
+                }
+                else MessageBox.Show($"У вас самая свежая версия", "Context Menu Editor",
+                        MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
+            
+            });
+        }
+
+        private void UpdateProgram()
+        {
+            string path = Environment.CurrentDirectory + "\\";
+            WebClient updater = new WebClient();
+
+            updater.DownloadFileAsync(new Uri($"https://raw.githubusercontent.com/sampledev/Update/main/Update.exe"), path + "CME_new.exe");
+            updater.DownloadFileCompleted += ((s, a) =>
+            {
+                return;
+            });
+        }
+        private static async Task<bool> IsInternetConnected()
+        {
+            return await Task.Run(() =>
+            {
+                WebRequest webRequest = WebRequest.Create(new Uri("http://google.com"));
+                try
+                {
+                    var response = (HttpWebResponse)webRequest.GetResponse();
+                    var reader = new StreamReader(response.GetResponseStream());
+                    reader.ReadToEnd();
+                    reader.Dispose();
+                    response.Dispose();
+                    return true;
+                }
+                catch (WebException)
+                {
+                    return false;
+                }
+            });
+        }
+    }
+}
