@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
@@ -34,7 +35,7 @@ namespace Update
             }
 
             WebClient updater = new WebClient();
-            updater.DownloadStringAsync(new Uri($"https://raw.githubusercontent.com/sampledev/Update/main/Version"));
+            updater.DownloadStringAsync(new Uri(ConfigurationManager.AppSettings["UpdateUrl"] + "Version"));
             updater.DownloadStringCompleted += ((s, a) =>
             {
                 if(CME_Version != a.Result.Remove(a.Result.Length - 1))
@@ -61,7 +62,7 @@ namespace Update
             string path = Environment.CurrentDirectory + "\\";
             WebClient updater = new WebClient();
 
-            updater.DownloadFileAsync(new Uri($"https://raw.githubusercontent.com/sampledev/Update/main/Update.exe"), path + "CME_new.exe");
+            updater.DownloadFileAsync(new Uri(ConfigurationManager.AppSettings["UpdateUrl"] + "Update.exe"), path + "CME_new.exe");
             updater.DownloadFileCompleted += ((s, a) =>
             {
                 return;
@@ -71,7 +72,7 @@ namespace Update
         {
             return await Task.Run(() =>
             {
-                WebRequest webRequest = WebRequest.Create(new Uri("http://google.com"));
+                WebRequest webRequest = WebRequest.Create(new Uri(ConfigurationManager.AppSettings["CheckUrl"]));
                 try
                 {
                     var response = (HttpWebResponse)webRequest.GetResponse();
