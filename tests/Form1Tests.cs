@@ -84,9 +84,7 @@ namespace Update.Tests
         [Fact]
         public void UpdateAvailable_AsksAndDownloadsTheNewBuild()
         {
-            var file = "";
-            Func<bool> downloaded = () => File.Exists(file = Path.Combine(Environment.CurrentDirectory, "CME_new.exe"))
-                && File.ReadAllBytes(file).SequenceEqual(NewBuild);
+            Func<bool> downloaded = () => File.Exists("CME_new.exe") && File.ReadAllBytes("CME_new.exe").SequenceEqual(NewBuild);
             Assert.Equal(new[] { "Yes", "No" }, Press("1.0.2\n", true, DialogResult.Yes, downloaded));
             Assert.True(downloaded());
         }
