@@ -84,7 +84,8 @@ namespace Update.Tests
         [Fact]
         public void UpdateAvailable_AsksAndDownloadsTheNewBuild()
         {
-            Func<bool> downloaded = () => File.Exists("CME_new.exe") && File.ReadAllBytes("CME_new.exe").SequenceEqual(NewBuild);
+            // The download may still hold the file open while it is polled.
+            Func<bool> downloaded = () => { try { return File.ReadAllBytes("CME_new.exe").SequenceEqual(NewBuild); } catch (IOException) { return false; } };
             Assert.Equal(new[] { "Yes", "No" }, Press("1.0.2\n", true, DialogResult.Yes, downloaded));
             Assert.True(downloaded());
         }
