@@ -38,6 +38,12 @@ namespace Update
             updater.DownloadStringAsync(new Uri(ConfigurationManager.AppSettings["UpdateUrl"] + "Version"));
             updater.DownloadStringCompleted += ((s, a) =>
             {
+                if (a.Error != null)
+                {
+                    MessageBox.Show($"Не удалось проверить обновления: {a.Error.Message}", "Context Menu Editor",
+                        MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
                 if(CME_Version != a.Result.Remove(a.Result.Length - 1))
                 {
                     var spliter = a.Result.Split('.');

@@ -29,7 +29,7 @@ namespace Update.Tests
             return jobs;
         }
 
-        // Presses the button against a loopback update host serving `version`, answers the first
+        // Presses the button against a loopback update host serving `version` (null: 404), answers the first
         // dialog with `answer`, waits for `done`, and returns the dialog's button texts.
         string[] Press(string version, bool online, DialogResult answer, Func<bool> done)
         {
@@ -46,7 +46,8 @@ namespace Update.Tests
                         var context = host.GetContext();
                         var path = context.Request.Url.AbsolutePath;
                         lock (requests) requests.Add(path);
-                        var body = path.EndsWith("/Version") ? Encoding.ASCII.GetBytes(version) : NewBuild;
+                        var body = path.EndsWith("/Version") ? Encoding.ASCII.GetBytes(version ?? "") : NewBuild;
+                        if (version == null && path.EndsWith("/Version")) context.Response.StatusCode = 404;
                         context.Response.OutputStream.Write(body, 0, body.Length);
                         context.Response.Close();
                     }
@@ -94,6 +95,13 @@ namespace Update.Tests
         public void CurrentVersion_SaysSoAndDownloadsNothing()
         {
             Assert.Equal(new[] { "OK" }, Press("1.0.1\n", true, DialogResult.OK, () => true));
+            Assert.DoesNotContain("/update/Update.exe", requests);
+        }
+
+        [Fact]
+        public void VersionDownloadFails_SaysSoAndDownloadsNothing()
+        {
+            Assert.Equal(new[] { "OK" }, Press(null, true, DialogResult.OK, () => true));
             Assert.DoesNotContain("/update/Update.exe", requests);
         }
 
