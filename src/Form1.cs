@@ -44,11 +44,11 @@ namespace Update
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                if(CME_Version != a.Result.Remove(a.Result.Length - 1))
+                if(CME_Version != a.Result.TrimEnd())
                 {
                     var spliter = a.Result.Split('.');
                     string version = spliter[0] + "." + spliter[1];
-                    string build = spliter[2].Remove(spliter[2].Length - 1) ?? "";
+                    string build = spliter[2].TrimEnd() ?? "";
 
                     if (MessageBox.Show($"Доступно обновление {version} (build {build}). {Environment.NewLine}Обновляемся?", "Context Menu Editor",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
