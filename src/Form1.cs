@@ -38,6 +38,7 @@ namespace Update
             updater.DownloadStringAsync(new Uri(ConfigurationManager.AppSettings["UpdateUrl"] + "Version"));
             updater.DownloadStringCompleted += ((s, a) =>
             {
+                updater.Dispose();
                 if (a.Error != null)
                 {
                     MessageBox.Show($"Не удалось проверить обновления: {a.Error.Message}", "Context Menu Editor",
@@ -71,6 +72,7 @@ namespace Update
             updater.DownloadFileAsync(new Uri(ConfigurationManager.AppSettings["UpdateUrl"] + "Update.exe"), path + "CME_new.exe");
             updater.DownloadFileCompleted += ((s, a) =>
             {
+                updater.Dispose();
                 return;
             });
         }
