@@ -83,11 +83,11 @@ namespace Update
                 WebRequest webRequest = WebRequest.Create(new Uri(ConfigurationManager.AppSettings["CheckUrl"]));
                 try
                 {
-                    var response = (HttpWebResponse)webRequest.GetResponse();
-                    var reader = new StreamReader(response.GetResponseStream());
-                    reader.ReadToEnd();
-                    reader.Dispose();
-                    response.Dispose();
+                    using (var response = (HttpWebResponse)webRequest.GetResponse())
+                    using (var reader = new StreamReader(response.GetResponseStream()))
+                    {
+                        reader.ReadToEnd();
+                    }
                     return true;
                 }
                 catch (WebException)
