@@ -25,9 +25,7 @@ namespace Update
         private async void CheckUpdates()
         {
 
-            var isConnectedToInternet = IsInternetConnected();
-
-            if (await isConnectedToInternet == false)
+            if (await IsInternetConnected() == false)
             {
                 MessageBox.Show("Нет подключения к интернету.", "Context Menu Editor",
                     MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
