@@ -81,7 +81,7 @@ namespace Update
                 WebRequest webRequest = WebRequest.Create(new Uri(ConfigurationManager.AppSettings["CheckUrl"]));
                 try
                 {
-                    using (var response = (HttpWebResponse)webRequest.GetResponse())
+                    using (var response = webRequest.GetResponse())
                     using (var reader = new StreamReader(response.GetResponseStream()))
                     {
                         reader.ReadToEnd();
