@@ -47,7 +47,7 @@ namespace Update
                 {
                     var spliter = a.Result.Split('.');
                     string version = spliter[0] + "." + spliter[1];
-                    string build = spliter[2].TrimEnd() ?? "";
+                    string build = spliter[2].TrimEnd();
 
                     if (MessageBox.Show($"Доступно обновление {version} (build {build}). {Environment.NewLine}Обновляемся?", "Context Menu Editor",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
