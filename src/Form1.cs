@@ -45,9 +45,9 @@ namespace Update
                 }
                 if(CME_Version != a.Result.TrimEnd())
                 {
-                    var spliter = a.Result.Split('.');
-                    string version = spliter[0] + "." + spliter[1];
-                    string build = spliter[2].TrimEnd();
+                    var parts = a.Result.Split('.');
+                    string version = parts[0] + "." + parts[1];
+                    string build = parts[2].TrimEnd();
 
                     if (MessageBox.Show($"Доступно обновление {version} (build {build}). {Environment.NewLine}Обновляемся?", "Context Menu Editor",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
